@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty menu component.
+/// </summary>
+public class MainMenu : MonoBehaviour
+{ 
+    
+}
