@@ -1,4 +1,0 @@
-/// <summary>
-/// Modes a machine can be in.
-/// </summary>
-public enum OperatingMode { visual, moving, stopped, building };
