@@ -674,8 +674,8 @@ public class FactoryManager
             {
                 ConnectionType conTypePos = objectToPlace.ExpectedConnectionType(connPos.Key);
                 ConnectionType conTypeOcc = connPos.Value != null ? connPos.Value.myType : ConnectionType.none;
-                //if T has a conn at the position in the index 
-                if (conTypePos != ConnectionType.none)
+                //if T has a conn at the position in the index (any: T has no port there)
+                if (conTypePos != ConnectionType.none && conTypePos != ConnectionType.any)
                 {
                     //if the expected conn type at that index in T is different from what's taken, set the results for conn incompatible, so there's an error
                     if (conTypePos != conTypeOcc)

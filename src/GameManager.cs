@@ -111,6 +111,9 @@ public class GameManager : MonoBehaviour
         {
             playerMovement = FindAnyObjectByType<PlayerMovement>();
         }
+        // Pooled items die with the scene they were made in, so the pool starts again on each load.
+        objectsPool.ClearPool();
+        objectsPool.CreatePool();
     }
 
     //update the global speed variable (to slow down, accelerate all the factory)
