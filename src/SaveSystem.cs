@@ -87,9 +87,9 @@ public class SaveSystem : MonoBehaviour
         {
             if (currentGameSessionSaveFile == null)
             {
-                // The short date and time formats follow the system culture and may contain
-                // characters such as slashes or colons that are not valid in file names.
-                currentGameSessionSaveFile = DateTime.Now.ToShortDateString() + "-" + DateTime.Now.ToShortTimeString();
+                // A fixed date and time pattern with no slashes or colons, which are not valid in
+                // file names.
+                currentGameSessionSaveFile = DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss");
             }
 
             _fileName = currentGameSessionSaveFile;

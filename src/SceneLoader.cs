@@ -140,6 +140,9 @@ public class SceneLoader : MonoBehaviour
 
         // Set the main scene as active
         SceneManager.SetActiveScene(SceneManager.GetSceneByName(sceneName));
+
+        // The loading screen closes once the scene is in.
+        UIManager.Instance.ClearUI();
     }
 
     private IEnumerator LoadSessionAsync(string sceneName, string _fileName)
@@ -189,5 +192,6 @@ public class SceneLoader : MonoBehaviour
         // LoadGameSession is reached only after activation, so its LoadMainScene call sees the
         // scene loaded and does not reload it.
         SaveSystem.Instance.LoadGameSession(_fileName);
+        UIManager.Instance.ClearUI();
     }
 }
