@@ -10,8 +10,8 @@ public class Inventory : MonoBehaviour
 
     public void AddItem(Type type, int amount)
     {
-        // The loop only reads; no amount is stored or added.
-        for (int i = 0; i < _inventory.Count; i++)
+        // Fills the stacks of this type that have room, then opens new stacks while there is room.
+        for (int i = 0; i < _inventory.Count && amount > 0; i++)
         {
             (Type type, int amount) item = _inventory[i];
             if (item.type == type)
@@ -19,7 +19,17 @@ public class Inventory : MonoBehaviour
                 int itemAmount = item.amount;
                 if (itemAmount >= maxStack)
                     continue;
+                int added = Mathf.Min(amount, maxStack - itemAmount);
+                _inventory[i] = (type, itemAmount + added);
+                amount -= added;
             }
+        }
+
+        while (amount > 0 && _inventory.Count < numberOfStacks)
+        {
+            int added = Mathf.Min(amount, maxStack);
+            _inventory.Add((type, added));
+            amount -= added;
         }
     }
 }

@@ -1,0 +1,17 @@
+using System;
+
+/// <summary>
+/// One entry of LastSavesSO: a save file name and when it was saved (Unix time in milliseconds).
+/// </summary>
+[Serializable]
+public class LevelSave
+{
+    public string SaveFileName;
+    public long UnixTimeSaved;
+
+    public LevelSave(string _saveFileName)
+    {
+        SaveFileName = _saveFileName;
+        UnixTimeSaved = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+    }
+}
