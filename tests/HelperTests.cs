@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class HelperTests : HostTest
+{
+    [Fact]
+    public void UtilsRoundCellsHalfToEvenAndEncryptionIsItsOwnInverse()
+    {
+        Assert.Equal(new Vector3Int(2, 0, 4), Utils.WorldToGridCell(new Vector3(20, 0, 28), 8));
+        Assert.Equal(new Vector3(16, 0, 32), Utils.GridCellToWorld(new Vector3Int(2, 0, 4), 8));
+        string secret = Utils.EncryptDecrypt("factory", "key");
+        Assert.NotEqual("factory", secret);
+        Assert.Equal("factory", Utils.EncryptDecrypt(secret, "key"));
+        Assert.Equal("plain", Utils.EncryptDecrypt("plain", ""));
+
+        var box = new GameObject("box");
+        var part = new GameObject("part").AddComponent<MeshRenderer>();
+        part.transform.SetParent(box.transform);
+        part.transform.position = new Vector3(4, 1, 4);
+        part.transform.localScale = new Vector3(8, 2, 8);
+        Assert.Equal(new Vector3(8, 2, 8), Utils.getBounds(box).size);
+    }
+
+    [Fact]
+    public void LastSavesGivesTheNewestThenOlderOnes()
+    {
+        var saves = ScriptableObject.CreateInstance<LastSavesSO>();
+        saves.savesData = new List<LevelSave>();
+        saves.add("old");
+        saves.add("new");
+        saves.savesData[0].UnixTimeSaved = 1000;
+        saves.savesData[1].UnixTimeSaved = 2000;
+        Assert.Equal("new", saves.getMostRecent());
+        Assert.Equal("old", saves.getMostRecent(1));
+        Assert.Equal("new", saves.getMostRecent(2));
+    }
+
+    [Fact]
+    public void RotateTurnsTenDegreesASecond()
+    {
+        var turning = new GameObject("turning").AddComponent<Rotate>();
+        Engine.Run(2);
+        Assert.Equal(20f, turning.transform.eulerAngles.y, 1);
+    }
+}
