@@ -23,7 +23,12 @@ public abstract class HostTest : IDisposable
         game.Boot(_firstScene);
     }
 
-    public void Dispose() => Directory.Delete(saves, true);
+    public void Dispose()
+    {
+        Directory.Delete(saves, true);
+        // An exception in a frame is logged and the frame goes on, so the log must have none.
+        Assert.DoesNotContain(Debug.History, l => l.StartsWith("[Exception]") || l.StartsWith("[Error]"));
+    }
 
     // Runs the commands and fails on any error; returns what the last one printed.
     protected string Do(params string[] _lines)

@@ -40,15 +40,6 @@ namespace UnityEngine
             }
         }
 
-        // A new object under PrefabHolder, so adding its components does not wake them.
-        public static GameObject NewPrefab(string _name, params Type[] _components)
-        {
-            var go = new GameObject(_name);
-            go.transform.SetParent(PrefabHolder.transform, false);
-            foreach (Type type in _components) go.AddComponent(type);
-            return go;
-        }
-
         // Objects go to the scene being built, else to the active scene.
         internal static SceneData TargetScene => buildingScene ?? SceneManager.active;
 

@@ -250,29 +250,12 @@ namespace UnityEngine
             return new Quaternion((m02 + m20) / s2, (m12 + m21) / s2, 0.25f * s2, (m10 - m01) / s2).normalized;
         }
 
-        public static float Angle(Quaternion _a, Quaternion _b)
-        {
-            float dot = Math.Min(Math.Abs(Dot(_a, _b)), 1f);
-            return dot > 0.999999f ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
-        }
-
         public static Quaternion Lerp(Quaternion _a, Quaternion _b, float _t)
         {
             _t = Mathf.Clamp01(_t);
             float sign = Dot(_a, _b) < 0 ? -1f : 1f;
             return new Quaternion(_a.x + (_b.x * sign - _a.x) * _t, _a.y + (_b.y * sign - _a.y) * _t,
                 _a.z + (_b.z * sign - _a.z) * _t, _a.w + (_b.w * sign - _a.w) * _t).normalized;
-        }
-
-        public static Quaternion Slerp(Quaternion _a, Quaternion _b, float _t)
-        {
-            _t = Mathf.Clamp01(_t);
-            double dot = Dot(_a, _b);
-            if (dot < 0) { _b = new Quaternion(-_b.x, -_b.y, -_b.z, -_b.w); dot = -dot; }
-            if (dot > 0.9995) return Lerp(_a, _b, _t);
-            double theta = Math.Acos(dot), sin = Math.Sin(theta);
-            float wa = (float)(Math.Sin((1 - _t) * theta) / sin), wb = (float)(Math.Sin(_t * theta) / sin);
-            return new Quaternion(_a.x * wa + _b.x * wb, _a.y * wa + _b.y * wb, _a.z * wa + _b.z * wb, _a.w * wa + _b.w * wb);
         }
 
         public bool Equals(Quaternion _other) => x.Equals(_other.x) && y.Equals(_other.y) && z.Equals(_other.z) && w.Equals(_other.w);
@@ -300,22 +283,17 @@ namespace UnityEngine
         public static float Sqrt(float _f) => (float)Math.Sqrt(_f);
         public static float Sin(float _f) => (float)Math.Sin(_f);
         public static float Cos(float _f) => (float)Math.Cos(_f);
-        public static float Atan2(float _y, float _x) => (float)Math.Atan2(_y, _x);
 
         // Halves round to even (2.5 gives 2), as Math.Round does.
         public static float Round(float _f) => (float)Math.Round(_f);
         public static int RoundToInt(float _f) => (int)Math.Round(_f);
         public static float Floor(float _f) => (float)Math.Floor(_f);
         public static int FloorToInt(float _f) => (int)Math.Floor(_f);
-        public static float Ceil(float _f) => (float)Math.Ceiling(_f);
-        public static int CeilToInt(float _f) => (int)Math.Ceiling(_f);
 
         public static float Clamp(float _value, float _min, float _max) => _value < _min ? _min : _value > _max ? _max : _value;
         public static int Clamp(int _value, int _min, int _max) => _value < _min ? _min : _value > _max ? _max : _value;
         public static float Clamp01(float _value) => Clamp(_value, 0f, 1f);
         public static float Lerp(float _a, float _b, float _t) => _a + (_b - _a) * Clamp01(_t);
-        public static bool Approximately(float _a, float _b)
-            => Math.Abs(_b - _a) < Math.Max(1e-6f * Math.Max(Math.Abs(_a), Math.Abs(_b)), Epsilon * 8f);
     }
 
     // An axis-aligned box.
@@ -374,10 +352,7 @@ namespace UnityEngine
 
         public static Color white => new Color(1, 1, 1);
         public static Color black => new Color(0, 0, 0);
-        public static Color red => new Color(1, 0, 0);
-        public static Color green => new Color(0, 1, 0);
         public static Color blue => new Color(0, 0, 1);
-        public static Color yellow => new Color(1, 0.92156863f, 0.015686275f);
 
         public static bool operator ==(Color _x, Color _y) => _x.Equals(_y);
         public static bool operator !=(Color _x, Color _y) => !_x.Equals(_y);

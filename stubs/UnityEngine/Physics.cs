@@ -22,7 +22,6 @@ namespace UnityEngine
 
         public Vector3 origin { get => o; set => o = value; }
         public Vector3 direction { get => d; set => d = value.normalized; }
-        public Vector3 GetPoint(float _distance) => o + d * _distance;
         public override string ToString() => "Origin: " + o + ", Dir: " + d;
     }
 
@@ -132,7 +131,6 @@ namespace UnityEngine
     {
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public float aspect => (float)Screen.width / Screen.height;
 
         // First enabled camera on an active object tagged "MainCamera".

@@ -26,7 +26,6 @@ namespace UnityEngine.SceneManagement
         public string name => data?.name;
         public int buildIndex => data?.buildIndex ?? -1;
         public bool isLoaded => data != null && data.isLoaded && !data.unloaded;
-        public bool IsValid() => data != null && !data.unloaded;
 
         public static bool operator ==(Scene _a, Scene _b) => _a.data == _b.data;
         public static bool operator !=(Scene _a, Scene _b) => _a.data != _b.data;
@@ -68,7 +67,6 @@ namespace UnityEngine.SceneManagement
         public static int sceneCount => loaded.Count;
 
         public static Scene GetSceneAt(int _index) => new Scene(loaded[_index]);
-        public static Scene GetActiveScene() => new Scene(active);
 
         public static Scene GetSceneByName(string _name)
         {

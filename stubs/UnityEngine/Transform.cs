@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
 
     // Local position, rotation and scale under a parent; world values follow the parent chain.
     public class Transform : Component, IEnumerable
@@ -65,7 +64,6 @@ namespace UnityEngine
             return Unscale(Quaternion.Inverse(lRot) * v, lScale);
         }
 
-        public Vector3 TransformDirection(Vector3 _direction) => rotation * _direction;
 
         static Vector3 Unscale(Vector3 _v, Vector3 _scale) => new Vector3(
             _scale.x == 0 ? 0 : _v.x / _scale.x, _scale.y == 0 ? 0 : _v.y / _scale.y, _scale.z == 0 ? 0 : _v.z / _scale.z);
@@ -122,12 +120,8 @@ namespace UnityEngine
             return current;
         }
 
-        public void Rotate(Vector3 _eulers, Space _relativeTo = Space.Self)
-        {
-            Quaternion q = Quaternion.Euler(_eulers);
-            if (_relativeTo == Space.Self) lRot = lRot * q;
-            else rotation = q * rotation;
-        }
+        // In local space, like Unity's default.
+        public void Rotate(Vector3 _eulers) => lRot = lRot * Quaternion.Euler(_eulers);
 
         // Children in sibling order; a copy, so the loop body may reparent them.
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
