@@ -112,7 +112,7 @@ public class BuildSystemBase : MonoBehaviour
     {
         holding = true;
         holdStart = _cellWorldPosition;
-        if (!constructMode || SelectedPrefab() == null) return;
+        if (!constructMode || !mouseOnGrid || SelectedPrefab() == null) return;
 
         if (SelectedPrefab() is MachineConveyorBelt) PlanBelts();
         else Place(SelectedPrefab(), CellOf(_cellWorldPosition), rotationSteps);

@@ -41,6 +41,44 @@ public class FactoryTests : HostTest
     }
 
     [Fact]
+    public void ThePreviewFollowsTheMouseCellAndGoesOffGridOrWithConstructMode()
+    {
+        var buildSystem = Object.FindFirstObjectByType<BuildSystemBase>();
+        MachineBase Preview() => Field<MachineBase>(buildSystem, "preview");
+        Do("SelectSlot2", "cell 4 4", "RotateObj");
+        Assert.Equal(new Vector3(32, 0, 40), Preview().transform.position);
+        Assert.Single(Preview().GetComponentsInChildren<DirectionalArrow>());
+        Assert.Null(MachineAt(4, 4));
+
+        Do("cell -3 4");
+        Assert.Null(Preview());
+        Do("cell 1 1");
+        Assert.Equal(new Vector3(8, 0, 16), Preview().transform.position);
+        Do("ConstructModeToggle");
+        Assert.Null(Preview());
+    }
+
+    [Fact]
+    public void BeltsAreRoutedAroundAMachineInTheWay()
+    {
+        Place(2, 2, 3);
+        Place(3, 6, 3);
+        Place(3, 4, 3, 2);
+        DrawBelts(3, 3, 5, 3);
+        Assert.Equal(5, Factory.constructedMachines.Count(m => m.machineName.StartsWith("Belt")));
+        Do("wait 8");
+        Assert.True(Taken(6, 3) > 2, $"destroyer took {Taken(6, 3)}");
+
+        // A cell closed in on every side has no route to it.
+        Place(3, 9, 10);
+        Place(3, 10, 9);
+        Place(3, 11, 10);
+        Place(3, 10, 11);
+        DrawBelts(8, 8, 10, 10);
+        Assert.Null(MachineAt(8, 8));
+    }
+
+    [Fact]
     public void PlacementIsCheckedForOccupiedCellsTheGridAndFacingPorts()
     {
         Place(2, 2, 3, 1);
