@@ -127,15 +127,7 @@ public class GameHost
 
     private static UIManager UI => UIManager.Instance;
 
-    private static object Field(object _target, string _field)
-    {
-        for (var type = _target.GetType(); type != null; type = type.BaseType)
-        {
-            var field = type.GetField(_field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (field != null) return field.GetValue(_target);
-        }
-        throw new ArgumentException($"{_target.GetType().Name} has no field {_field}");
-    }
+    private static object Field(object _target, string _field) => Scenes.FieldOf(_target, _field).GetValue(_target);
 
     // A Button calls a public method of a component with the argument set on it.
     private static void Click(string _target, string _argument)

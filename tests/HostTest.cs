@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -44,15 +43,7 @@ public abstract class HostTest : IDisposable
 
     protected string Look() => Do("look");
 
-    protected static T Field<T>(object _target, string _name)
-    {
-        for (var type = _target.GetType(); type != null; type = type.BaseType)
-        {
-            var field = type.GetField(_name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (field != null) return (T)field.GetValue(_target);
-        }
-        throw new ArgumentException(_name);
-    }
+    protected static T Field<T>(object _target, string _name) => (T)Scenes.FieldOf(_target, _name).GetValue(_target);
 
     protected static FactoryManager Factory => Field<FactoryManager>(Object.FindFirstObjectByType<BuildSystemBase>(), "factoryManager");
 
