@@ -96,9 +96,8 @@ public class ObjectPool : MonoBehaviour
         else
         {
             obj = UnityEngine.Object.Instantiate(_prefabMap[key]) as T;
-            // The hash lookup entry is keyed by the new instance's hash code and stores the
-            // instance's own name, not the name that was requested.
-            key = (type, obj.name);
+            // The hash lookup entry is keyed by the new instance's hash code and stores the key
+            // it was made under.
             _hashMap.Add(obj.GetHashCode().ToString(), key);
         }
 
@@ -126,7 +125,7 @@ public class ObjectPool : MonoBehaviour
     
     public void Return<T>(T obj) where T : Component
     {
-        if (!_hashMap.TryGetValue(obj.GetHashCode().ToString(), out var key))
+        if (_hashMap.TryGetValue(obj.GetHashCode().ToString(), out var key))
         {
             obj.gameObject.SetActive(false);
         }
