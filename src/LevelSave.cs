@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>
-/// One entry of LastSavesSO: a save file name and when it was saved (Unix time in milliseconds).
+/// One entry of LastSavesSO: a save file name and when it was saved (Unix time in seconds).
 /// </summary>
 [Serializable]
 public class LevelSave
@@ -12,6 +12,6 @@ public class LevelSave
     public LevelSave(string _saveFileName)
     {
         SaveFileName = _saveFileName;
-        UnixTimeSaved = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        UnixTimeSaved = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -34,6 +35,24 @@ public class HelperTests : HostTest
         Assert.Equal("new", saves.getMostRecent());
         Assert.Equal("old", saves.getMostRecent(1));
         Assert.Equal("new", saves.getMostRecent(2));
+
+        // Saved in Unix seconds, so saves a month apart still sort the right way round.
+        saves.savesData.Clear();
+        saves.add("june");
+        Assert.InRange(saves.savesData[0].UnixTimeSaved, DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 5, DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+        saves.add("july");
+        saves.savesData[1].UnixTimeSaved = saves.savesData[0].UnixTimeSaved + 31 * 24 * 3600;
+        Assert.Equal("july", saves.getMostRecent());
+        Assert.Equal("june", saves.getMostRecent(1));
+    }
+
+    [Fact]
+    public void ThePoolHidesAReturnedItemAndGivesItBack()
+    {
+        var ore = ObjectPool.Instance.Get<Item>("Ore");
+        ObjectPool.Instance.Return(ore);
+        Assert.False(ore.gameObject.activeSelf);
+        Assert.Same(ore, ObjectPool.Instance.Get<Item>("Ore"));
     }
 
     [Fact]
