@@ -443,7 +443,7 @@ public class FactoryManager
     public void PlaceItemInGrid(MachineBase _newMachine, out PlacementResult plResult, bool _ignoreBelts = true, bool _forcePlacement = false)
     {
         //get information about the project
-        List<CellProperties> cellsToOccupy = GetGridCellsToOccupy(_newMachine, out plResult);
+        List<CellProperties> cellsToOccupy = GetGridCellsToOccupy(_newMachine, out plResult, _ignoreBelts);
 
         // no matter the result, you can place an object
         if (plResult.canBePlaced || _forcePlacement)
@@ -549,7 +549,7 @@ public class FactoryManager
         return cellsToOccupy;
     }
 
-    public List<CellProperties> GetGridCellsToOccupy(MachineBase objectToPlace, out PlacementResult placementResult)
+    public List<CellProperties> GetGridCellsToOccupy(MachineBase objectToPlace, out PlacementResult placementResult, bool _ignoreBelts = false)
     {
         placementResult = default;
         placementResult.canBePlaced = true;
@@ -586,8 +586,9 @@ public class FactoryManager
             ///here, for a determined position taken by the machine we're placing, we're checking for cellProperties and return it
             //normally we would just add the position to the list of occupied cell, but we also want to check the state of the occupation of that cell
             CellProperties cp;
-            //set each cellPositionTaken
-            if (gridOccupancy.TryGetValue(cellPosition, out CellProperties cellAvailable))
+            //set each cellPositionTaken; with _ignoreBelts a belt cell is taken as a new one, and
+            //PlaceItemInGrid replaces the belt
+            if (gridOccupancy.TryGetValue(cellPosition, out CellProperties cellAvailable) && !(_ignoreBelts && cellAvailable.isBelt))
             {
                 cp = cellAvailable;
                 if (cellAvailable.machineInCell != null)

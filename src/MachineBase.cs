@@ -89,6 +89,7 @@ public abstract class MachineBase : MonoBehaviour
 
     protected List<(float, int)> outputTimes = new ();
     protected List<(float, int)> inputTimes = new ();
+    private Coroutine speedSampler;
 
     public Vector3Int myTotalGridSize;
 
@@ -430,8 +431,8 @@ public abstract class MachineBase : MonoBehaviour
             constructEffect.StartConstructEffect();
         }
 
-        // Each call starts another sampling coroutine; they are not stopped here.
-        StartCoroutine(CalculateSpeedTimed());
+        // One sampling coroutine a machine, kept over stops and starts.
+        if (speedSampler == null) speedSampler = StartCoroutine(CalculateSpeedTimed());
     }
 
     public virtual void StopOperating()

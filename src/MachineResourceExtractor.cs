@@ -90,8 +90,8 @@ public class MachineResourceExtractor : MachineBase
 
     private bool SendToConv(int convBeltIndex)
     {
-        // An empty buffer sends nothing and takes no item from the pool.
-        if (CurrentBuffer <= 0) return false;
+        // An empty buffer or a reached limit sends nothing and takes no item from the pool.
+        if (CurrentBuffer <= 0 || (itemsToOutput >= 0 && totalItemsOutput >= itemsToOutput)) return false;
         return _send(convBeltIndex);
     }
 

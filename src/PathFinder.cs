@@ -269,8 +269,8 @@ public class PathFinder
             isValid = pfqIsValidCell(firstCell);
         }
 
-        // Fallback order: step toward the end along z, then away from it along z, then away from
-        // it along x. When deltaZ is 0, the first z try steps to +z.
+        // Fallback order: step toward the end along z, then away from it along z, then toward and
+        // away from it along x. When deltaZ is 0, the first z try steps to +z.
         if (!isValid)
         {
             firstCell = _startPos;
@@ -282,6 +282,13 @@ public class PathFinder
         {
             firstCell = _startPos;
             firstCell.z += deltaZ < 0 ? 1 : -1;
+            isValid = pfqIsValidCell(firstCell);
+        }
+
+        if (!isValid && deltaX != 0)
+        {
+            firstCell = _startPos;
+            firstCell.x += deltaX < 0 ? -1 : 1;
             isValid = pfqIsValidCell(firstCell);
         }
 

@@ -30,7 +30,7 @@ public class PlayerMovement : MonoBehaviour
 
     private bool mouseOnGridLayer = false;
     public Vector3 mouseWorldGridPosition;
-    private Vector3Int mouseGridPosition;
+    private Vector3Int? mouseGridPosition;
 
     public bool isHoldingMouseMoveBtn = false;
     public bool isHoldingMouseLookBtn = false;
@@ -144,6 +144,8 @@ public class PlayerMovement : MonoBehaviour
         {
             // Likewise OnMouseLeaveGrid fires on every miss, not once on leaving.
             SetMouseOnGridLayer(false);
+            // Off the grid no cell is hovered, so the next cell hit counts as a change.
+            mouseGridPosition = null;
             uiManager.UpdateInfoMousePosition($"-");
         }
     }

@@ -48,11 +48,10 @@ public class SelectionCell : MonoBehaviour
         arrowsBuffer = ArrowsBuffer.Instance;
 
         isStarted = true;
-        // Awake completes a pending call with the legacy SetDirections, while SetIndicators after
-        // Awake uses SetArrows, so the result depends on call order.
+        // Awake completes a pending SetIndicators call with the same arrows.
         if (isSetIndicators)
         {
-            SetDirections();
+            SetArrows();
         }
     }
 

@@ -56,6 +56,14 @@ public class FactoryTests : HostTest
         Assert.Equal(new Vector3(8, 0, 16), Preview().transform.position);
         Do("ConstructModeToggle");
         Assert.Null(Preview());
+
+        // A cell marker told its sides before it wakes shows the same arrows.
+        var holder = new GameObject("holder");
+        holder.SetActive(false);
+        var marker = Object.Instantiate(Field<SelectionCell>(buildSystem, "selectionCellPrefab"), holder.transform);
+        marker.SetIndicators(new CellInputOutput { top = ConnectionType.output });
+        holder.SetActive(true);
+        Assert.Single(marker.top.GetComponentsInChildren<DirectionalArrow>(true));
     }
 
     [Fact]
@@ -93,6 +101,12 @@ public class FactoryTests : HostTest
         Place(2, 6, 5, 2);
         Assert.True(Logged("incompatible connections 1"));
         Assert.Null(MachineAt(6, 5));
+
+        // With the overlap modifier a machine replaces a belt.
+        DrawBelts(8, 8, 9, 8);
+        Do("ModifierOverlap 1");
+        Place(3, 8, 8);
+        Assert.Equal("Destroyer", MachineAt(8, 8).uniqueName);
 
         var outside = Object.Instantiate(Field<MachineBase[]>(Object.FindFirstObjectByType<BuildSystemBase>(), "hotbar")[3], new Vector3(20 * 8, 0, 8), Quaternion.identity);
         Factory.PlaceItemInGrid(outside, out PlacementResult result);
