@@ -48,11 +48,12 @@ public class SaveSystem : MonoBehaviour
 
     private void Awake()
     {
-        // A duplicate destroys only this component, not its GameObject, and still runs
-        // LoadPlayerPrefs below.
+        // A duplicate destroys only this component, not its GameObject, and leaves the preferences
+        // to the first instance.
         if (Instance != null && Instance != this)
         {
             Destroy(this);
+            return;
         }
         else
         {
@@ -160,9 +161,8 @@ public class SaveSystem : MonoBehaviour
             }
         }
 
-        // isPlayerMovementLoaded stays true after the first success, so later waits skip straight
-        // to the access.
-        isPlayerMovementLoaded = true;
+        // Reset so the next wait checks for the player again, which a scene load may replace.
+        isPlayerMovementLoaded = false;
 
         GameManager.Instance.playerMovement.Save(ref _saveGameSessionData.SceneSaveData.PlayerSceneData);
         yield return null;
@@ -239,6 +239,8 @@ public class SaveSystem : MonoBehaviour
                 isBuildingSystemLoaded = true;
             }
         }
+        // Reset so the next load waits for the build system of the scene it loads.
+        isBuildingSystemLoaded = false;
         GameManager.Instance.buildSystemBase.Load(_saveGameSessionData.SceneSaveData);
         yield return null;
     }
@@ -257,6 +259,7 @@ public class SaveSystem : MonoBehaviour
                 isPlayerMovementLoaded = true;
             }
         }
+        isPlayerMovementLoaded = false;
         GameManager.Instance.playerMovement.Load(_saveGameSessionData.SceneSaveData.PlayerSceneData);
         yield return null;
     }

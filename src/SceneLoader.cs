@@ -109,8 +109,9 @@ public class SceneLoader : MonoBehaviour
         // Show loading screen
         UIManager.Instance.ShowLoading();
 
-        // Unload all additive scenes except managers and UI
-        for (int i = 0; i < SceneManager.sceneCount; i++)
+        // Unload all additive scenes except managers and UI, from the end, since unloading
+        // shortens the list
+        for (int i = SceneManager.sceneCount - 1; i >= 0; i--)
         {
             Scene loadedScene = SceneManager.GetSceneAt(i);
             if (loadedScene.name != persistentManagersScene &&
@@ -153,8 +154,9 @@ public class SceneLoader : MonoBehaviour
 
         float startTime = Time.time;
 
-        // Unload all additive scenes except managers and UI
-        for (int i = 0; i < SceneManager.sceneCount; i++)
+        // Unload all additive scenes except managers and UI, from the end, since unloading
+        // shortens the list
+        for (int i = SceneManager.sceneCount - 1; i >= 0; i--)
         {
             Scene loadedScene = SceneManager.GetSceneAt(i);
             if (loadedScene.name != persistentManagersScene &&

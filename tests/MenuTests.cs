@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class MenuTests : HostTest
@@ -44,7 +45,16 @@ public class MenuTests : HostTest
         Assert.Contains("2-MainScene", Look());
         Assert.Contains("panels: none", Look());
 
-        Do("SaveLoadUI", "type first", "click UIManager.SaveLoadMenuSaveBtn", "QuitGame");
+        Do("SaveLoadUI", "type first", "click UIManager.SaveLoadMenuSaveBtn");
+        // Loading a scene or a save unloads every other scene but the managers and the UI.
+        SceneManager.Register("3-Extra", () => { });
+        foreach (var load in new[] { "click UIManager.MainMenuNewGameBtn 2-MainScene", "click UIManager.MainMenuContinueBtn x" })
+        {
+            SceneManager.LoadSceneAsync("3-Extra", LoadSceneMode.Additive);
+            Do("wait 0.1", load, "wait 1.5");
+            Assert.DoesNotContain("3-Extra", Look());
+        }
+        Do("QuitGame");
         Assert.Contains("main menu: Continue, New Game, Quit", Look());
         Do("click UIManager.MainMenuQuitBtn");
         Assert.True(game.quit);
