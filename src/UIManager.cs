@@ -429,11 +429,10 @@ public class UIManager : MonoBehaviour
 
     public void ToggleInventory()
     {
-        // Either inventory state closes to none without touching the stack. Older entries stay in
-        // the history for later back presses.
+        // Either inventory state closes by going back, which pops its entries from the history.
         if (currentUIState == UIState.playerAndContainerInventory || currentUIState == UIState.playerInventory)
         {
-            SetUIState(UIState.none);
+            ReturnFromCurrentUI();
         }
         else
         {

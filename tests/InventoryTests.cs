@@ -32,6 +32,9 @@ public class InventoryTests : HostTest
 
         Do("click DemoTestBuy.ShowHideInventory");
         Assert.Contains("panels: none", Look());
+        // Closed by the toggle, the inventory is out of the history: Exit opens the in-game menu.
+        Do("Exit");
+        Assert.Contains("panels: inGameMenu", Look());
     }
 
     [Fact]
