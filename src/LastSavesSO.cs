@@ -23,9 +23,10 @@ public class LastSavesSO : ScriptableObject
         var c = savesData.Count;
 
         if (past < 0) past = 0;
+        // No saves, no file name.
+        if (c == 0) return null;
 
-        // Wraps past around the count, so past equal to Count returns the newest again; an empty
-        // list divides by zero.
+        // Wraps past around the count, so past equal to Count returns the newest again.
         past %= c;
 
         // past 0 returns the newest entry, past 1 the one before it.

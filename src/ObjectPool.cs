@@ -128,7 +128,7 @@ public class ObjectPool : MonoBehaviour
         if (_hashMap.TryGetValue(obj.GetHashCode().ToString(), out var key))
         {
             obj.gameObject.SetActive(false);
+            _pool[key].Enqueue(obj);
         }
-        _pool[key].Enqueue(obj);
     }
 }

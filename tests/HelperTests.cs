@@ -28,6 +28,7 @@ public class HelperTests : HostTest
     {
         var saves = ScriptableObject.CreateInstance<LastSavesSO>();
         saves.savesData = new List<LevelSave>();
+        Assert.Null(saves.getMostRecent());
         saves.add("old");
         saves.add("new");
         saves.savesData[0].UnixTimeSaved = 1000;
@@ -53,6 +54,8 @@ public class HelperTests : HostTest
         ObjectPool.Instance.Return(ore);
         Assert.False(ore.gameObject.activeSelf);
         Assert.Same(ore, ObjectPool.Instance.Get<Item>("Ore"));
+        // An object the pool never made is left as it is.
+        ObjectPool.Instance.Return(new GameObject("stray").transform);
     }
 
     [Fact]
