@@ -286,10 +286,6 @@ public class BuildSystemBase : MonoBehaviour
             if (prefab == null) continue;
 
             // Over a belt (with the overlap modifier) the new layout replaces it.
-            if (overlapConveyors && factoryManager.CheckIfBelt(cell))
-            {
-                factoryManager.DestroyMachine(Utils.GridCellToWorld(cell, worldCellSize));
-            }
             Place(prefab, cell, facing);
         }
         beltPlan.Clear();
