@@ -89,7 +89,7 @@ public class FactoryManager
             {
                 // With _ignoreBelt, a belt-occupied cell counts as free so a machine or belt can
                 // be placed over it.
-                if ((_ignoreBelt && cp.isBelt))
+                if (_ignoreBelt && cp.isBelt)
                 {
                     return true;
                 }
@@ -526,7 +526,6 @@ public class FactoryManager
 
     /////////// Cell data Gathering
 
-    //1
     //each PLACE FUNCTIONS need to acquire data about the grid to know:
     // - what it's taking up
     // - what are the type of connection around the cell it's taking up

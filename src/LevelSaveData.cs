@@ -8,8 +8,7 @@ public class LevelSaveData
 
     public LevelSaveData(List<ConstructedItems> constructedItems)
     {
-        occupancy = new ConstructedItems[constructedItems.Count];
-               occupancy = constructedItems.ToArray();
+        occupancy = constructedItems.ToArray();
     }
 
     /// <summary>

@@ -278,14 +278,13 @@ public abstract class MachineBase : MonoBehaviour
 
         for (int i = 0; i < ItemsIn.Count; i++)
         {
-            var iData = new ItemsSaveData
+            res[i] = new ItemsSaveData
             {
                 ItemName = ItemsIn[i].itemName,
                 pathPosition = ItemsIn[i].itemPathPosition,
                 pathToFollowIndex = ItemsIn[i].pathToFollowIndex,
                 entryPoint = ItemsIn[i].entryPoint
             };
-            res[i] = iData;
         }
 
         return res;
@@ -598,17 +597,15 @@ public abstract class MachineBase : MonoBehaviour
 
     public virtual bool CanConnect(ConnectPointBase other, bool tryAll = false) 
     {
-        bool res = false;
-
         if (tryAll)
         {
-            foreach (var onee in allConnectPoints)
+            foreach (var connectPoint in allConnectPoints)
             {
-                if (onee.Value != null && onee.Value.CanConnectTo(other))
+                if (connectPoint.Value != null && connectPoint.Value.CanConnectTo(other))
                     return true;
             }
 
-            return res;
+            return false;
         }
 
         // Matches only a port at the same grid key, and only as an input and output pair.
@@ -620,23 +617,21 @@ public abstract class MachineBase : MonoBehaviour
         }
         else 
         {
-            return res;
+            return false;
         }
     }
 
     public virtual bool Connect(ConnectPointBase other, bool tryAll = false) 
     {
-        bool res = false;
-
         if (tryAll)
         {
-            foreach (var onee in allConnectPoints)
+            foreach (var connectPoint in allConnectPoints)
             {
-                if (onee.Value != null && onee.Value.ConnectTo(other))
+                if (connectPoint.Value != null && connectPoint.Value.ConnectTo(other))
                     return true;
             }
 
-            return res;
+            return false;
         }
 
         if (allConnectPoints.TryGetValue(other.gridPosition, out var opposite))
@@ -646,7 +641,7 @@ public abstract class MachineBase : MonoBehaviour
         }
         else
         {
-            return res;
+            return false;
         }
     }
 

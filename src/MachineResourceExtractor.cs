@@ -92,10 +92,10 @@ public class MachineResourceExtractor : MachineBase
     {
         // An empty buffer or a reached limit sends nothing and takes no item from the pool.
         if (CurrentBuffer <= 0 || (itemsToOutput >= 0 && totalItemsOutput >= itemsToOutput)) return false;
-        return _send(convBeltIndex);
+        return SendNewItem(convBeltIndex);
     }
 
-    private bool _send(int outputIndex)
+    private bool SendNewItem(int outputIndex)
     {
         
         // A null or one-character prefab name means any registered Item type may be spawned.

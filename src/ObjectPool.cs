@@ -73,8 +73,7 @@ public class ObjectPool : MonoBehaviour
         {
             index = (index+1) % _prefabMap.Count;
         }
-        var finalKey = (targetType, _prefabMap.ElementAt(index).Key.Item2);
-        return Get<T>(finalKey.Item2);
+        return Get<T>(_prefabMap.ElementAt(index).Key.Item2);
     }
     
 

@@ -35,7 +35,7 @@ public class PathFinder
     int turnMultiplier;
 
 
-    public PathFinder(FactoryManager _factoryManager, int _turnPenalty = 9, int _turneMultiplier = 4)
+    public PathFinder(FactoryManager _factoryManager, int _turnPenalty = 9, int _turnMultiplier = 4)
     {
         factoryManager = _factoryManager;
         gridOccupancy = _factoryManager.gridOccupancy;
@@ -43,7 +43,7 @@ public class PathFinder
         minGridBound = _factoryManager.minGridBound;
         maxGridBound = _factoryManager.maxGridBound;
         turnPenalty = _turnPenalty;
-        turnMultiplier = _turneMultiplier;
+        turnMultiplier = _turnMultiplier;
     }
 
     /// <summary>

@@ -40,7 +40,7 @@ public class PlayerMovement : MonoBehaviour
     private bool isShowingKeyMappings = false;
 
     private GameObject numbersGrid;
-    private bool isShowindNumbersGrid = false;
+    private bool isShowingNumbersGrid = false;
 
     #endregion
 
@@ -75,7 +75,7 @@ public class PlayerMovement : MonoBehaviour
 
         // Requires a Rigidbody on this object even though only PlayerInput is declared as
         // required; freezing rotation keeps physics from tipping the player.
-        rb = this.GetComponent<Rigidbody>();
+        rb = GetComponent<Rigidbody>();
         rb.freezeRotation = true;
     }
 
@@ -146,7 +146,7 @@ public class PlayerMovement : MonoBehaviour
             SetMouseOnGridLayer(false);
             // Off the grid no cell is hovered, so the next cell hit counts as a change.
             mouseGridPosition = null;
-            uiManager.UpdateInfoMousePosition($"-");
+            uiManager.UpdateInfoMousePosition("-");
         }
     }
 
@@ -239,10 +239,10 @@ public class PlayerMovement : MonoBehaviour
             return;
         }
 
-        if (isShowindNumbersGrid)
+        if (isShowingNumbersGrid)
         {
             numbersGrid.SetActive(false);
-            isShowindNumbersGrid = false;
+            isShowingNumbersGrid = false;
         }
         else
         {
@@ -252,7 +252,7 @@ public class PlayerMovement : MonoBehaviour
                     buildSystem.worldCellSize, 3);
             }   
             numbersGrid.SetActive(true);
-            isShowindNumbersGrid = true;
+            isShowingNumbersGrid = true;
         }
     }
 

@@ -456,7 +456,7 @@ public static class Utils
         // The default rotation of 90 degrees on x lays the text flat, facing up from the ground
         // plane.
         if (_rotation == null) _rotation = new Vector3(90, 0, 0);
-        UnityEngine.Transform _transform = new GameObject(name, typeof(TextMesh)).transform;
+        Transform _transform = new GameObject(name, typeof(TextMesh)).transform;
         var _textMesh = _transform.GetComponent<TextMesh>();
         // Could do this with prefab instead of modifying a transform and adding the textmesh, but this is more flexible
         // Change parent
@@ -486,9 +486,9 @@ public static class Utils
 
             // Within each row, every third cell gets a number and the cells between get the fill
             // text.
-            var daLine = CreateGridNumbersLine(minGridX, maxGridX, 3, worldCellSize, false, position, Color.black, "x");
-            daLine.gameObject.name = $"{i}";
-            daLine.transform.SetParent(horizLines.transform);
+            var line = CreateGridNumbersLine(minGridX, maxGridX, 3, worldCellSize, false, position, Color.black, "x");
+            line.gameObject.name = $"{i}";
+            line.transform.SetParent(horizLines.transform);
         }
 
         GameObject vertLines = new GameObject("Vertical");
@@ -497,9 +497,9 @@ public static class Utils
         {
             position.x = i*worldCellSize;
 
-            var daLine = CreateGridNumbersLine(minGridZ, maxGridZ, 3, worldCellSize, true, position, Color.blue, "z");
-            daLine.gameObject.name = $"Vertical-{i}";
-            daLine.transform.SetParent(vertLines.transform);
+            var line = CreateGridNumbersLine(minGridZ, maxGridZ, 3, worldCellSize, true, position, Color.blue, "z");
+            line.gameObject.name = $"Vertical-{i}";
+            line.transform.SetParent(vertLines.transform);
         }
 
         GameObject gridObj = new GameObject("GridNumbers");
@@ -530,14 +530,14 @@ public static class Utils
             if (counter == 0)
             {
                 // Moves number to the center of the corresponding worldGridCell
-                float x = ((float)i + 0.5f) * _worldGridCellSize;
+                float x = (i + 0.5f) * _worldGridCellSize;
                 var textPos = new Vector3(_verticalDir ? 0 : x, 0, _verticalDir ? x : 0);
                 CreateWorldText(i.ToString(), _parent, $"{(_verticalDir ? "y" : "x")}:{i}", textPos, new Vector3(90, 0, 0), _fontSize, _color.Value, anchor, alignment, _sortingOrder).transform.SetParent(_parent);
             }
             else if(_fillInBetween != null)
             {
                 // The fill in is also at the center of the worldGridCell
-                float x = ((float)i + 0.5f) * _worldGridCellSize;
+                float x = (i + 0.5f) * _worldGridCellSize;
                 var textPos = new Vector3(_verticalDir ? 0 : x, 0, _verticalDir ? x : 0);
                 CreateWorldText(_fillInBetween, _parent, $"{(_verticalDir ? "y" : "x")}:{i}", textPos, new Vector3(90, 0, 0), _fontSize - 2, _color.Value, anchor, alignment, _sortingOrder).transform.SetParent(_parent);
             }
@@ -583,10 +583,10 @@ public static class Utils
             // Children tagged VisualAid are left out of the size.
             if (child.gameObject.CompareTag("VisualAid"))
                 continue;
-            var daRenderComp = child.GetComponent<Renderer>();
-            if (daRenderComp)
+            var childRenderer = child.GetComponent<Renderer>();
+            if (childRenderer)
             {
-                bounds.Encapsulate(daRenderComp.bounds);
+                bounds.Encapsulate(childRenderer.bounds);
             }
             else
             {
@@ -618,10 +618,10 @@ public static class Utils
         var x = bounds.size.x;
         var y = bounds.size.y;
         var z = bounds.size.z;
-        DedugDrawTri(pivot, x, y, z, drawColor, showDebugLineTime);
-        DedugDrawTri(pivot + new Vector3(0, y, z), x, -y, -z, drawColor, showDebugLineTime);
-        DedugDrawTri(pivot + new Vector3(x, 0, z), -x, y, -z, drawColor, showDebugLineTime);
-        DedugDrawTri(pivot + new Vector3(x, y, 0), -x, -y, z, drawColor, showDebugLineTime);
+        DebugDrawTri(pivot, x, y, z, drawColor, showDebugLineTime);
+        DebugDrawTri(pivot + new Vector3(0, y, z), x, -y, -z, drawColor, showDebugLineTime);
+        DebugDrawTri(pivot + new Vector3(x, 0, z), -x, y, -z, drawColor, showDebugLineTime);
+        DebugDrawTri(pivot + new Vector3(x, y, 0), -x, -y, z, drawColor, showDebugLineTime);
 
     }
 
@@ -668,7 +668,7 @@ public static class Utils
         return distance;
     }
 
-    public static void DedugDrawTri(Vector3 pivot, float x, float y, float z, Color lineColor, float showDebugLineTime = 60f)
+    public static void DebugDrawTri(Vector3 pivot, float x, float y, float z, Color lineColor, float showDebugLineTime = 60f)
     {
         Vector3 xVec = new Vector3(x, 0, 0);
         Vector3 yVec = new Vector3(0, y, 0);
@@ -719,8 +719,7 @@ public static class Utils
     {
         // This returns the cell's corner in world units and does not undo the rounding. Cell 2
         // with size 2 gives 4.
-        Vector3 worldPos = (Vector3)gridCell * cellSize;
-        return worldPos;
+        return (Vector3)gridCell * cellSize;
     }
 
     public static void WriteListToCSV<T>(List<T> list, string fileName)
